@@ -448,11 +448,11 @@ namespace KFdSesioBD
             }
             catch (System.TimeoutException ex)
             {
-                // A timeout is not thrown to the caller. It is returned as status 0 with the
-                // message in p_txtError and 0 as the output data.
+                // A timeout is not thrown to the caller. It is returned as a nonzero status with
+                // the message in p_txtError and 0 as the output data.
                 p_data_out = (object) 0;
                 p_txtError = ex.Message;
-                return 0;
+                return -1;
             }
             catch (System.Exception ex)
             {
@@ -501,12 +501,14 @@ namespace KFdSesioBD
         }
         /// <summary>
         /// Builds a new channel from the two values and stores them for InicializaServer. The old
-        /// channel is replaced without being closed.
+        /// channel is aborted before it is replaced.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             this.g_valueA=valueA;
             this.g_valueB=valueB;
+            if (this.com != null)
+                ((System.ServiceModel.IClientChannel) this.com).Abort();
             this.com=new KactusDiscovery.ServiceWrapper<KFdSesioBD.ServiceReference.IKFdSesioWCF>(valueA,valueB).Channel;
         }
         /// <summary>
@@ -710,7 +712,19 @@ namespace KFdSesioBD
             if (((System.ServiceModel.IClientChannel) this.com).State == System.ServiceModel.CommunicationState.Faulted)
                 ((System.ServiceModel.IClientChannel) this.com).Abort();
             else
-                ((System.ServiceModel.IClientChannel) this.com).Close();
+            {
+                try
+                {
+                    ((System.ServiceModel.IClientChannel) this.com).Close();
+                }
+                catch (System.Exception)
+                {
+                    // A close that fails leaves the channel open, so it is aborted before the error
+                    // goes on.
+                    ((System.ServiceModel.IClientChannel) this.com).Abort();
+                    throw;
+                }
+            }
         }
     }
 }

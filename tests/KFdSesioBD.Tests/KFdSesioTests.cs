@@ -97,6 +97,13 @@ namespace KFdSesioBD.Tests
             Xunit.Assert.Equal("ana", ((object[]) salida)[0]);
             Xunit.Assert.NotEqual(0, this.Conectar().ProgramLogin(new object[] { "", "clave" }, out salida, out error));
             Xunit.Assert.Equal("Usuario no informado", error);
+            ServidorFixture caido = new ServidorFixture();
+            sesion = new KFdSesio();
+            sesion.Set_Appserver(caido.Direccion, "KFdSesioWCF");
+            Xunit.Assert.Equal(0, sesion.ProgramLogin(new object[] { "ana", "clave" }, out salida, out error));
+            // Under Mono a server that is gone makes the login time out, which must not read as success.
+            caido.Dispose();
+            Xunit.Assert.NotEqual(0, sesion.ProgramLogin(new object[] { "ana", "clave" }, out salida, out error));
         }
 
         [Xunit.Fact]
