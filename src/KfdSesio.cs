@@ -156,7 +156,7 @@ namespace KFdSesioBD
             // An empty Variant is turned into an empty string, so it is wrapped below as a
             // one-element array.
             if (Params is System.DBNull)
-                Params = (object) "";
+                Params = "";
             object[] pParams1;
             // The service takes object[]. A lone value becomes a one-element array, for example 5
             // becomes [5].
@@ -172,7 +172,7 @@ namespace KFdSesioBD
                 // Params is passed by ref to the service, but the caller's Params is always reset
                 // to an empty string afterwards, so changed values are not returned.
                 object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pParams1, ref OwnerData);
-                Params = (object) "";
+                Params = "";
                 return result;
             }
             catch (System.ServiceModel.FaultException ex)
@@ -185,7 +185,7 @@ namespace KFdSesioBD
                 // The retry reuses pParams1, which the failed first call may already have changed
                 // by ref.
                 object retry = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pParams1, ref OwnerData);
-                Params = (object) "";
+                Params = "";
                 return retry;
             }
             catch (System.TimeoutException ex)
@@ -225,7 +225,7 @@ namespace KFdSesioBD
             {
                 // An empty Variant is sent as a one-element array holding an empty string.
                 pData1 = new object[1];
-                pData1[0] = (object) "";
+                pData1[0] = "";
             }
             try
             {
@@ -431,7 +431,7 @@ namespace KFdSesioBD
                 object[] objectArray = (object[]) p_data_in;
                 object[] pDataOUT2;
                 int num = this.com.ProgramLogin(objectArray, out pDataOUT2, out p_txtError);
-                p_data_out = (object) pDataOUT2;
+                p_data_out = pDataOUT2;
                 return num;
             }
             catch (System.ServiceModel.FaultException ex)
@@ -450,7 +450,7 @@ namespace KFdSesioBD
             {
                 // A timeout is not thrown to the caller. It is returned as a nonzero status with
                 // the message in p_txtError and 0 as the output data.
-                p_data_out = (object) 0;
+                p_data_out = 0;
                 p_txtError = ex.Message;
                 return -1;
             }
@@ -470,7 +470,7 @@ namespace KFdSesioBD
             if (pDataIN is System.DBNull)
             {
                 pDataIN1 = new object[1];
-                pDataIN1[0] = (object) "";
+                pDataIN1[0] = "";
             }
             else
                 pDataIN1 = (object[]) pDataIN;
@@ -478,7 +478,7 @@ namespace KFdSesioBD
             {
                 object[] pDataOUT2;
                 int num = this.com.Generic(pDataIN1, out pDataOUT2);
-                pDataOUT = (object) pDataOUT2;
+                pDataOUT = pDataOUT2;
                 return num;
             }
             catch (System.ServiceModel.FaultException ex)
@@ -574,7 +574,7 @@ namespace KFdSesioBD
                 object[] pArrPrograma1 = (object[])pArrPrograma;
                 object[] pDataOUT2;
                 this.com.BuscarPathProgramaArreglo(pArrPrograma1, pStParams, pStTipUsua, pStCodUsua, out pDataOUT2);
-                pDataOUT = (object)pDataOUT2;
+                pDataOUT = pDataOUT2;
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -660,7 +660,7 @@ namespace KFdSesioBD
                 object[] pDataIN1 = (object[])pDataIN;
                 object[] pDataOUT1;
                 int num = this.com.EjecutarSQL(pDataIN1, out pDataOUT1, out pStError);
-                pDataOUT = (object)pDataOUT1;
+                pDataOUT = pDataOUT1;
                 return num;
             }
             catch (System.ServiceModel.FaultException ex)
