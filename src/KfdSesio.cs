@@ -160,7 +160,7 @@ namespace KFdSesioBD
             object[] pParams1;
             // The service takes object[]. A lone value becomes a one-element array, for example 5
             // becomes [5].
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
                 pParams1 = (object[]) Params;
             else
             {
@@ -428,9 +428,8 @@ namespace KFdSesioBD
                 this.g_data_in = p_data_in;
                 // The input must be an object array. Anything else becomes a COMException through
                 // the general handler.
-                object[] objectArray = (object[]) p_data_in;
                 object[] pDataOUT2;
-                int num = this.com.ProgramLogin(objectArray, out pDataOUT2, out p_txtError);
+                int num = this.com.ProgramLogin((object[]) p_data_in, out pDataOUT2, out p_txtError);
                 p_data_out = pDataOUT2;
                 return num;
             }
@@ -571,9 +570,8 @@ namespace KFdSesioBD
         {
             try
             {
-                object[] pArrPrograma1 = (object[])pArrPrograma;
                 object[] pDataOUT2;
-                this.com.BuscarPathProgramaArreglo(pArrPrograma1, pStParams, pStTipUsua, pStCodUsua, out pDataOUT2);
+                this.com.BuscarPathProgramaArreglo((object[]) pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOUT2);
                 pDataOUT = pDataOUT2;
             }
             catch (System.ServiceModel.FaultException ex)
@@ -601,9 +599,7 @@ namespace KFdSesioBD
         {
             try
             {
-                object[] pDataIN1 = (object[])pDataIN;
-                int num = this.com.GenerarRMT(pDataIN1);
-                return num;
+                return this.com.GenerarRMT((object[]) pDataIN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -629,8 +625,7 @@ namespace KFdSesioBD
         {
             try
             {
-                object[] pDataIN1 = (object[])pDataIN;
-                this.com.AsignaEmpresa(pDataIN1);
+                this.com.AsignaEmpresa((object[]) pDataIN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -657,9 +652,8 @@ namespace KFdSesioBD
         {
             try
             {
-                object[] pDataIN1 = (object[])pDataIN;
                 object[] pDataOUT1;
-                int num = this.com.EjecutarSQL(pDataIN1, out pDataOUT1, out pStError);
+                int num = this.com.EjecutarSQL((object[]) pDataIN, out pDataOUT1, out pStError);
                 pDataOUT = pDataOUT1;
                 return num;
             }
