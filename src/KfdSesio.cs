@@ -39,8 +39,8 @@ namespace KFdSesioBD
         /// <summary>
         /// Endpoint arguments kept so InicializaServer can rebuild the channel the same way.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_direccion;
+        private string g_servicio;
         
         //
         // Summary:
@@ -157,21 +157,21 @@ namespace KFdSesioBD
             // one-element array.
             if (Params is System.DBNull)
                 Params = "";
-            object[] pParams1;
+            object[] pArrParams;
             // The service takes object[]. A lone value becomes a one-element array, for example 5
             // becomes [5].
             if (Params is object[])
-                pParams1 = (object[]) Params;
+                pArrParams = (object[]) Params;
             else
             {
-                pParams1 = new object[1];
-                pParams1[0] = Params;
+                pArrParams = new object[1];
+                pArrParams[0] = Params;
             }
             try
             {
                 // Params is passed by ref to the service, but the caller's Params is always reset
                 // to an empty string afterwards, so changed values are not returned.
-                object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pParams1, ref OwnerData);
+                object result = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pArrParams, ref OwnerData);
                 Params = "";
                 return result;
             }
@@ -182,9 +182,9 @@ namespace KFdSesioBD
             catch (System.ServiceModel.CommunicationException)
             {
                 this.InicializaServer();
-                // The retry reuses pParams1, which the failed first call may already have changed
+                // The retry reuses pArrParams, which the failed first call may already have changed
                 // by ref.
-                object retry = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pParams1, ref OwnerData);
+                object retry = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pArrParams, ref OwnerData);
                 Params = "";
                 return retry;
             }
@@ -218,18 +218,18 @@ namespace KFdSesioBD
         {    
             // Any non-DBNull Data must already be an array. A scalar fails the cast here, outside
             // the try, as an InvalidCastException rather than a COMException.
-            object[] pData1;
+            object[] pArrData;
             if (!(Data is System.DBNull))
-                pData1 = (object[]) Data;
+                pArrData = (object[]) Data;
             else
             {
                 // An empty Variant is sent as a one-element array holding an empty string.
-                pData1 = new object[1];
-                pData1[0] = "";
+                pArrData = new object[1];
+                pArrData[0] = "";
             }
             try
             {
-                return this.com.AS_DataRequest(ProviderName, pData1);
+                return this.com.AS_DataRequest(ProviderName, pArrData);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -239,7 +239,7 @@ namespace KFdSesioBD
             {
                 // This is retried once after a reconnect, with the same payload.
                 this.InicializaServer();
-                return this.com.AS_DataRequest(ProviderName, pData1);
+                return this.com.AS_DataRequest(ProviderName, pArrData);
             }
             catch (System.TimeoutException ex)
             {
@@ -428,10 +428,10 @@ namespace KFdSesioBD
                 this.g_data_in = p_data_in;
                 // The input must be an object array. Anything else becomes a COMException through
                 // the general handler.
-                object[] pDataOUT2;
-                int num = this.com.ProgramLogin((object[]) p_data_in, out pDataOUT2, out p_txtError);
-                p_data_out = pDataOUT2;
-                return num;
+                object[] pArrDataOUT;
+                int estado = this.com.ProgramLogin((object[]) p_data_in, out pArrDataOUT, out p_txtError);
+                p_data_out = pArrDataOUT;
+                return estado;
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -465,20 +465,20 @@ namespace KFdSesioBD
         /// </summary>
         public int Generic(object pDataIN, out object pDataOUT)
         {
-            object[] pDataIN1;
+            object[] pArrDataIN;
             if (pDataIN is System.DBNull)
             {
-                pDataIN1 = new object[1];
-                pDataIN1[0] = "";
+                pArrDataIN = new object[1];
+                pArrDataIN[0] = "";
             }
             else
-                pDataIN1 = (object[]) pDataIN;
+                pArrDataIN = (object[]) pDataIN;
             try
             {
-                object[] pDataOUT2;
-                int num = this.com.Generic(pDataIN1, out pDataOUT2);
-                pDataOUT = pDataOUT2;
-                return num;
+                object[] pArrDataOUT;
+                int estado = this.com.Generic(pArrDataIN, out pArrDataOUT);
+                pDataOUT = pArrDataOUT;
+                return estado;
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -504,8 +504,8 @@ namespace KFdSesioBD
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
-            this.g_valueA=valueA;
-            this.g_valueB=valueB;
+            this.g_direccion=valueA;
+            this.g_servicio=valueB;
             if (this.com != null)
                 ((System.ServiceModel.IClientChannel) this.com).Abort();
             this.com=new KactusDiscovery.ServiceWrapper<KFdSesioBD.ServiceReference.IKFdSesioWCF>(valueA,valueB).Channel;
@@ -570,9 +570,9 @@ namespace KFdSesioBD
         {
             try
             {
-                object[] pDataOUT2;
-                this.com.BuscarPathProgramaArreglo((object[]) pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOUT2);
-                pDataOUT = pDataOUT2;
+                object[] pArrDataOUT;
+                this.com.BuscarPathProgramaArreglo((object[]) pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pArrDataOUT);
+                pDataOUT = pArrDataOUT;
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -652,10 +652,10 @@ namespace KFdSesioBD
         {
             try
             {
-                object[] pDataOUT1;
-                int num = this.com.EjecutarSQL((object[]) pDataIN, out pDataOUT1, out pStError);
-                pDataOUT = pDataOUT1;
-                return num;
+                object[] pArrDataOUT;
+                int estado = this.com.EjecutarSQL((object[]) pDataIN, out pArrDataOUT, out pStError);
+                pDataOUT = pArrDataOUT;
+                return estado;
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -681,11 +681,11 @@ namespace KFdSesioBD
         /// </summary>
         private void InicializaServer()
         {
-            this.Set_Appserver(this.g_valueA, this.g_valueB);
+            this.Set_Appserver(this.g_direccion, this.g_servicio);
             // Calls the public ProgramLogin, which stores g_data_in again, and also writes
             // g_data_out.
-            int num = this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror);
-            if (num != 0)
+            int estado = this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror);
+            if (estado != 0)
                 throw new COMException(this.g_Txterror);
         }
         /// <summary>

@@ -1,18 +1,18 @@
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Builds the sessionful net.tcp channel to a service: valueA is the server's address
-    /// (host:port) and valueB the service's name, so the endpoint is net.tcp://valueA/valueB.
+    /// Builds the sessionful net.tcp channel to a service: direccion is the server's address
+    /// (host:port) and servicio the service's name, so the endpoint is net.tcp://direccion/servicio.
     /// </summary>
     public class ServiceWrapper<T>
     {
         private System.ServiceModel.ChannelFactory<T> factory;
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string direccion, string servicio)
         {
             this.factory = new System.ServiceModel.ChannelFactory<T>(
                 new System.ServiceModel.NetTcpBinding(System.ServiceModel.SecurityMode.None),
-                new System.ServiceModel.EndpointAddress("net.tcp://" + valueA + "/" + valueB));
+                new System.ServiceModel.EndpointAddress("net.tcp://" + direccion + "/" + servicio));
             TiposConocidosBehavior.Aplicar(this.factory.Endpoint);
         }
 
