@@ -439,10 +439,6 @@ namespace KFdSesioBD
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                // Both branches throw the same exception, so the channel state has no effect on
-                // the outcome.
-                if (((System.ServiceModel.IClientChannel) this.com).State != System.ServiceModel.CommunicationState.Opened)
-                    throw new COMException(ex.Message);
                 throw new COMException(ex.Message);
             }
             catch (System.TimeoutException ex)
