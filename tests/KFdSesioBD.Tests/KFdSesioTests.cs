@@ -38,12 +38,15 @@ namespace KFdSesioBD.Tests
         }
 
         /// <summary>
-        /// Closes every session of the test, so the server's sessions are not used up.
+        /// Closes every session of the test, so the server's sessions are not used up, and waits
+        /// until the server has let them go: Mono's net.tcp listener loses a connection that comes
+        /// in while a closed session is still in its list.
         /// </summary>
         public void Dispose()
         {
             foreach (KFdSesio sesion in this.sesiones)
                 sesion.Dispose();
+            System.Threading.Thread.Sleep(100);
         }
 
         private KFdSesio Conectar()
